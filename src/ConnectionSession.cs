@@ -131,6 +131,11 @@ namespace Renlaza.AVS.Communication.Console
         /// </summary>
         private int disposed = 0;
 
+        /// <summary>
+        /// The decoder of the text that the gateway sends.
+        /// </summary>
+        private Decoder decoder;
+
         #endregion
 
         #region Properties       
@@ -227,33 +232,7 @@ namespace Renlaza.AVS.Communication.Console
                 this.startMessage = message;
                 this.CloseConnection();
 
-                this.onConnected = new AsyncCallback(OnConnected);
-
-                // TLS settings are prepared only when SSL is enabled; the callbacks set here are
-                // used later by OnConnected and proxyClient_ConnectCompleted when they wrap the
-                // raw stream.
-                if (this.Configuration.SSLConfig.Enable)
-                {
-                    this.onAuthenticateAsClient = new AsyncCallback(OnAuthenticateAsClient);
-                    this.certValidationCallback = new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback);
-                    // The handshake may negotiate TLS 1.2, 1.1 or 1.0; the server picks the
-                    // highest version both sides support.
-                    this.protocols = SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls;
-                    this.remoteHostName = this.Configuration.GatewayConfig.Host;
-
-                    // The host name is passed to the handshake as the target name for certificate
-                    // checks, so an empty value is rejected before any socket is opened.
-                    if (string.IsNullOrEmpty(this.remoteHostName))
-                    {
-                        throw new ArgumentException("Value cannot be null or empty", "remoteHostName");
-                    }
-                }
-
-                this.connectionCallback = new SecureConnectionResultsCallback(this.OnClientConnectionAvailable);
-                // Resetting the counter re-arms Dispose, which only does work on the first
-                // increment after each reset; without this a second session would never close its
-                // stream or sockets.
-                this.disposed = 0;
+                this.PrepareConnection();
                 // Connection always goes through the proxy client here, using the gateway host and
                 // port from configuration.
                 this.StartConnecting(this.Configuration.GatewayConfig.Host, this.Configuration.GatewayConfig.Port);
@@ -271,6 +250,43 @@ namespace Renlaza.AVS.Communication.Console
                     this.ProtocolInterpreter.BusinessController.RetryConnection();
                 }
             }
+        }
+
+        /// <summary>
+        /// Prepares the callbacks, the TLS settings and the decoder that a connection uses.
+        /// </summary>
+        private void PrepareConnection()
+        {
+            this.onConnected = new AsyncCallback(OnConnected);
+
+            // TLS settings are prepared only when SSL is enabled; the callbacks set here are
+            // used later by OnConnected and proxyClient_ConnectCompleted when they wrap the
+            // raw stream.
+            if (this.Configuration.SSLConfig.Enable)
+            {
+                this.onAuthenticateAsClient = new AsyncCallback(OnAuthenticateAsClient);
+                this.certValidationCallback = new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback);
+                // The handshake may negotiate TLS 1.2, 1.1 or 1.0; the server picks the
+                // highest version both sides support.
+                this.protocols = SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls;
+                this.remoteHostName = this.Configuration.GatewayConfig.Host;
+
+                // The host name is passed to the handshake as the target name for certificate
+                // checks, so an empty value is rejected before any socket is opened.
+                if (string.IsNullOrEmpty(this.remoteHostName))
+                {
+                    throw new ArgumentException("Value cannot be null or empty", "remoteHostName");
+                }
+            }
+
+            this.connectionCallback = new SecureConnectionResultsCallback(this.OnClientConnectionAvailable);
+            // Resetting the counter re-arms Dispose, which only does work on the first
+            // increment after each reset; without this a second session would never close its
+            // stream or sockets.
+            this.disposed = 0;
+            // One decoder per connection keeps a multi-byte UTF-8 character that is split across
+            // two reads whole.
+            this.decoder = Encoding.UTF8.GetDecoder();
         }
 
         /// <summary>
@@ -342,6 +358,7 @@ namespace Renlaza.AVS.Communication.Console
                 this.tcpClient.Close();
             }
 
+            this.PrepareConnection();
             this.tcpClient = new TcpClient(remoteEndPoint.AddressFamily);
             this.tcpClient.BeginConnect(remoteEndPoint.Address, remoteEndPoint.Port, this.onConnected, null);
         }
@@ -587,12 +604,9 @@ namespace Renlaza.AVS.Communication.Console
                 // Asks to read from the Stream.
                 ConnectionSession.LogAction("Reading data from the server.", "ReadCallback");
                 numberOfBytesRead = srmStream.EndRead(ar);
-                // A fresh decoder per read means a multi-byte UTF-8 character split across two
-                // reads is not joined and decodes as replacement characters.
-                Decoder decoder = Encoding.UTF8.GetDecoder();
-                char[] chars = new char[decoder.GetCharCount(readBuffer, 0, numberOfBytesRead)];
+                char[] chars = new char[this.decoder.GetCharCount(readBuffer, 0, numberOfBytesRead)];
 
-                decoder.GetChars(readBuffer, 0, numberOfBytesRead, chars, 0);
+                this.decoder.GetChars(readBuffer, 0, numberOfBytesRead, chars, 0);
 
                 StringBuilder sendBackSb = new StringBuilder();
                 sendBackSb.Append(chars);

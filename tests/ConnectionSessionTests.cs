@@ -48,6 +48,13 @@ namespace Renlaza.AVS.Communication.Console.Tests
             this.Exchange(() => session.StartConnection("HELLO"), "HELLO", session);
         }
 
+        [Fact]
+        public void StartConnectingToAnEndpointCarriesMessages()
+        {
+            using ConnectionSession session = this.Session(ProxyMode.HTTP, 1, string.Empty, string.Empty);
+            this.Exchange(() => session.StartConnecting(new IPEndPoint(IPAddress.Loopback, this.gateway.Port)), string.Empty, session);
+        }
+
         [Theory]
         [InlineData("CORP\\carol", "NTLM CORP carol")]
         [InlineData("dave@EXAMPLE", "NTLM EXAMPLE dave")]
@@ -145,6 +152,17 @@ namespace Renlaza.AVS.Communication.Console.Tests
             Assert.True(session.Connected());
             session.CloseConnection();
             Assert.False(session.Connected());
+        }
+
+        [Fact]
+        public void MultiByteCharactersSplitAcrossReadsArriveWhole()
+        {
+            using ConnectionSession session = this.Session(ProxyMode.HTTP, this.proxies.Http, "alice", "secret");
+            session.MaxBuffer = 3;
+            session.StartConnection("HELLO");
+            this.gateway.Accept();
+            this.gateway.Writer.WriteLine("ECHO é€");
+            Assert.True(this.interpreter.WaitFor("ECHO é€"));
         }
 
         [Fact]
