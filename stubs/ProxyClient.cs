@@ -267,7 +267,7 @@ namespace Xtra.Net
 
             network.Write(Encoding.ASCII.GetBytes(request + "\r\n"));
             StringBuilder head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n"))
+            while (!head.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
             {
                 int next = network.ReadByte();
                 head.Append(next < 0 ? throw new IOException("The proxy closed the connection.") : (char)next);

@@ -62,13 +62,13 @@ namespace Renlaza.AVS.Communication.Console.Tests
     /// </summary>
     internal sealed class Gateway : IDisposable
     {
-        public readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 
         private TcpClient client;
 
-        public Gateway() => this.Listener.Start();
+        public Gateway() => this.listener.Start();
 
-        public int Port => ((IPEndPoint)this.Listener.LocalEndpoint).Port;
+        public int Port => ((IPEndPoint)this.listener.LocalEndpoint).Port;
 
         public StreamReader Reader { get; private set; }
 
@@ -77,8 +77,8 @@ namespace Renlaza.AVS.Communication.Console.Tests
         /// <summary>Accepts the connection and returns the start message.</summary>
         public string Accept(X509Certificate2 certificate = null)
         {
-            Assert.True(SpinWait.SpinUntil(this.Listener.Pending, 10000));
-            this.client = this.Listener.AcceptTcpClient();
+            Assert.True(SpinWait.SpinUntil(this.listener.Pending, 10000));
+            this.client = this.listener.AcceptTcpClient();
             this.client.ReceiveTimeout = 10000;
             Stream stream = this.client.GetStream();
             if (certificate != null)
@@ -96,7 +96,7 @@ namespace Renlaza.AVS.Communication.Console.Tests
         public void Dispose()
         {
             this.client?.Close();
-            this.Listener.Stop();
+            this.listener.Stop();
         }
     }
 
