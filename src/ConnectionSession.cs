@@ -372,6 +372,9 @@ namespace Renlaza.AVS.Communication.Console
         {
             try
             {
+                // EndConnect raises a connect error, which the catch reports as a failed connection.
+                this.tcpClient.EndConnect(result);
+
                 // With SSL the start message is sent later, from OnClientConnectionAvailable after
                 // the handshake; without SSL it is written here before reading starts.
                 if (this.Configuration.SSLConfig.Enable)
@@ -501,7 +504,7 @@ namespace Renlaza.AVS.Communication.Console
             try
             {
                 // EndConnect raises any connect or proxy handshake error, which the catch turns
-                // into a closed session.
+                // into a closed session and a retry.
                 this.proxyClient.EndConnect(e.AsyncResult);
 
                 // Once connected, the stream setup mirrors OnConnected: TLS waits for the
@@ -534,6 +537,12 @@ namespace Renlaza.AVS.Communication.Console
             {
                 this.CloseConnection();
                 bool rethrow = ExceptionPolicy.HandleException(exception, "CommunicationPolicy");
+
+                if (!this.Connected())
+                {
+                    Thread.Sleep(200);
+                    this.ProtocolInterpreter.BusinessController.RetryConnection();
+                }
             }            
         }
 

@@ -136,11 +136,12 @@ namespace Renlaza.AVS.Communication.Console.Tests
         }
 
         [Fact]
-        public void WrongProxyPasswordGivesNoSession()
+        public void WrongProxyPasswordGivesNoSessionAndAsksForRetry()
         {
             using ConnectionSession session = this.Session(ProxyMode.HTTP, this.proxies.Http, "alice", "wrong");
             session.StartConnection("HELLO");
             Assert.False(SpinWait.SpinUntil(session.Connected, 2000));
+            Assert.True(SpinWait.SpinUntil(() => this.interpreter.Retries > 0, 10000));
         }
 
         [Fact]
