@@ -265,7 +265,7 @@ namespace Renlaza.AVS.Communication.Console
             if (this.Configuration.SSLConfig.Enable)
             {
                 this.onAuthenticateAsClient = new AsyncCallback(OnAuthenticateAsClient);
-                this.certValidationCallback = new RemoteCertificateValidationCallback(IgnoreCertificateErrorsCallback);
+                this.certValidationCallback = new RemoteCertificateValidationCallback(RejectCertificateErrorsCallback);
                 // The handshake may negotiate TLS 1.2, 1.1 or 1.0; the server picks the
                 // highest version both sides support.
                 this.protocols = SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls;
@@ -791,7 +791,7 @@ namespace Renlaza.AVS.Communication.Console
         /// <param name="chain">The chain.</param>
         /// <param name="sslPolicyErrors">The SSL policy errors.</param>
         /// <returns><c>true</c> if the certificate has no errors; otherwise, <c>false</c>.</returns>
-        private static bool IgnoreCertificateErrorsCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool RejectCertificateErrorsCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             // Log errors
             if (sslPolicyErrors != SslPolicyErrors.None)
@@ -811,7 +811,7 @@ namespace Renlaza.AVS.Communication.Console
                 }
             }
 
-            // Despite the name, only certificates with no policy errors are accepted.
+            // Only certificates with no policy errors are accepted.
             return sslPolicyErrors == SslPolicyErrors.None;
         }
 
