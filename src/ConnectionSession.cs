@@ -473,17 +473,17 @@ namespace Renlaza.AVS.Communication.Console
             // are used, so extra backslashes are dropped.
             if (this.Configuration.ProxyConfig.User.Contains("\\"))
             {
-                string[] domain = this.Configuration.ProxyConfig.User.Split('\\');
-                this.proxyClient.Domain = domain[0];
-                this.proxyClient.UserName = domain[1];
+                string[] userParts = this.Configuration.ProxyConfig.User.Split('\\');
+                this.proxyClient.Domain = userParts[0];
+                this.proxyClient.UserName = userParts[1];
             }
             else if (this.Configuration.ProxyConfig.User.Contains("@"))
             {
                 // A user written as name@domain splits the other way round; for example "bob@corp"
                 // gives user "bob" and domain "corp".
-                string[] domain = this.Configuration.ProxyConfig.User.Split('@');
-                this.proxyClient.Domain = domain[1];
-                this.proxyClient.UserName = domain[0];
+                string[] userParts = this.Configuration.ProxyConfig.User.Split('@');
+                this.proxyClient.Domain = userParts[1];
+                this.proxyClient.UserName = userParts[0];
             }
             else
             {
@@ -617,16 +617,16 @@ namespace Renlaza.AVS.Communication.Console
 
                 this.decoder.GetChars(readBuffer, 0, numberOfBytesRead, chars, 0);
 
-                StringBuilder sendBackSb = new StringBuilder();
-                sendBackSb.Append(chars);
+                StringBuilder receivedText = new StringBuilder();
+                receivedText.Append(chars);
 
                 // A zero-byte read means the server closed its side; the handler is told of the
                 // disconnect and a reconnect is asked for instead of reading again.
                 if (numberOfBytesRead != 0)
                 {
                     // Informs the protocol interpreter that a new message is sent.
-                    ConnectionSession.LogMessageReceive(string.Format("[Server say]: {0}", sendBackSb.ToString()));
-                    this.ProtocolInterpreter.ProcessMessage(sendBackSb.ToString());
+                    ConnectionSession.LogMessageReceive(string.Format("[Server say]: {0}", receivedText.ToString()));
+                    this.ProtocolInterpreter.ProcessMessage(receivedText.ToString());
                     // The next read is queued only after the current chunk is handled, so chunks
                     // reach ProcessMessage in arrival order.
                     srmStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(this.ReadCallback), srmStream);
